@@ -366,18 +366,18 @@ namespace KNmItaltBD
         {
             object[] var;
 
-            // A DBNull input becomes { "" }; any other non-array value throws
-            // InvalidCastException, which becomes a COMException.
-            if (pDataIN is System.DBNull)
-            {
-                var = new object[1];
-                var[0] = "";
-            }
-            else
-                var = (object[])pDataIN;
-
             try
             {
+                // A DBNull input becomes { "" }; any other non-array value throws
+                // InvalidCastException, which becomes a COMException.
+                if (pDataIN is System.DBNull)
+                {
+                    var = new object[1];
+                    var[0] = "";
+                }
+                else
+                    var = (object[])pDataIN;
+
                 object[] var1;
                 int retorno = com.Generic(var, out var1);
                 pDataOUT = var1;
