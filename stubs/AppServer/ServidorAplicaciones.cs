@@ -12,7 +12,6 @@ using System.Reflection;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
 using KNmItaltBD.ServiceReference;
