@@ -50,7 +50,7 @@ namespace KNmItaltBD
             Set_Appserver(g_valueA, g_valueB);
 
             // ProgramLogin returning 1 counts as a failed re-login, and the server text goes out
-            // as the COM error; a transport failure here returns 0 and is not raised.
+            // as the COM error; a transport failure also returns 1, with the transport message.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -60,8 +60,8 @@ namespace KNmItaltBD
         }
 
         /// <summary>
-        /// On a communication failure or a timeout it reconnects and resends the delta once; a
-        /// failure in the retry reaches the COM caller as a raw exception.
+        /// On a communication failure or a timeout it reconnects and logs in again, but does not
+        /// resend the delta, which the server may already have applied.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -82,25 +82,17 @@ namespace KNmItaltBD
                 // the exception type name prefixed.
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
 
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return System.DBNull.Value;
-                else
-                    return result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
 
-                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null)
-                    return System.DBNull.Value;
-                else
-                    return result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -109,8 +101,7 @@ namespace KNmItaltBD
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, it retries once after reconnecting on a communication failure or a
-        /// timeout.
+        /// It retries once after reconnecting on a communication failure or a timeout.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -316,13 +307,15 @@ namespace KNmItaltBD
 
         #region IKNmItalt Members
         /// <summary>
-        /// Saves the address pair for later reconnects and replaces the channel without closing the
+        /// Saves the address pair for later reconnects and replaces the channel, aborting the
         /// previous one.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IKNmItaltWCF>(valueA, valueB).Channel;
         }
 
@@ -348,13 +341,13 @@ namespace KNmItaltBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;// El Server timeout
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;// El Client timeout
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -533,8 +526,8 @@ namespace KNmItaltBD
         }
 
         /// <summary>
-        /// A communication failure or a timeout reconnects and runs the statement once more, so a
-        /// statement the server already ran before the reply was lost runs twice.
+        /// A communication failure or a timeout reconnects and logs in again, but does not send the
+        /// statement again, since the server may already have run it.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT,  out string pStError)
         {
@@ -551,28 +544,17 @@ namespace KNmItaltBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
                 InicializaServer();
 
-                object[] var = (object[])pDataIN;
-                object[] var1;
-                int retorno = com.EjecutarSQL(var, out var1, out pStError);
-                pDataOUT = var1;
-
-                return retorno;
-
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
 
-                object[] var = (object[])pDataIN;
-                object[] var1;
-                int retorno = com.EjecutarSQL(var, out var1, out pStError);
-                pDataOUT = var1;
-
-                return retorno;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

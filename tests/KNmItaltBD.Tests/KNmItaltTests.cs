@@ -179,11 +179,21 @@ namespace KNmItaltBD.Tests
             Assert.Equal(new object[] { null, "select", new object[] { "" } }, leidos);
             Assert.Equal(2, servidor.Logins);
 
+            // A write whose reply is lost is not sent again: the server may already have run it.
             servidor.CerrarSesiones();
             object datos;
             string error;
-            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
+            COMException ex = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
+            Assert.Equal("System.ServiceModel.CommunicationException  " + Inactividad, ex.Message);
             Assert.Equal(3, servidor.Logins);
+            Assert.Equal(0, cliente.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
+
+            servidor.CerrarSesiones();
+            int errores;
+            ex = Assert.Throws<COMException>(() => cliente.AS_ApplyUpdates("Empleados", new object[] { "ana" }, 0, out errores, ref dueno));
+            Assert.Equal("System.ServiceModel.CommunicationException" + Inactividad, ex.Message);
+            Assert.Equal(4, servidor.Logins);
+            Assert.False(servidor.Datos.ContainsKey("Empleados"));
         }
 
         [Fact]
@@ -198,7 +208,7 @@ namespace KNmItaltBD.Tests
             servidor.Detener();
             cliente.Set_Appserver("localhost", servidor.Puerto.ToString());
             string error;
-            Assert.Equal(0, cliente.ProgramLogin(new object[] { "ana" }, out datos, out error));
+            Assert.Equal(1, cliente.ProgramLogin(new object[] { "ana" }, out datos, out error));
             Assert.Equal(0, datos);
             Assert.Contains(servidor.Puerto.ToString(), error);
         }
