@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
-using KNmItaltBD;
 using KNmItaltBD.ServiceReference;
 
 namespace KNmItaltBD

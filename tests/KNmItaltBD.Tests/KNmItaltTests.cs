@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using AppServer;
-using KNmItaltBD;
 using Xunit;
 
 namespace KNmItaltBD.Tests
