@@ -116,12 +116,12 @@ namespace KNmItaltBD
             object[] var = null;
             // The contract accepts only object[], so a single value is wrapped; a Params of 5, for
             // example, is sent as { 5 }.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 var = (object[])Params;
             else
             {
                 var = new object[1];
-                var[0] = (object)Params;
+                var[0] = Params;
             }
 
             object result;
@@ -375,7 +375,7 @@ namespace KNmItaltBD
                 pDataOUT = var1;
 
                 return retorno;
-           }
+            }
             catch (FaultException ex)
             {
                 throw new COMException(ex.Message);
@@ -476,9 +476,7 @@ namespace KNmItaltBD
             try
             {
                 object[] var = (object[])pDataIN;
-                int retorno = com.GenerarRMT(var);
-
-                return retorno;
+                return com.GenerarRMT(var);
             }
             catch (FaultException ex)
             {
@@ -563,7 +561,7 @@ namespace KNmItaltBD
 
         #endregion
 
-        #region IDispose Members
+        #region IDisposable Members
 
         private void OnChannelFaulted(object sender, System.EventArgs e)
         {
